@@ -1,0 +1,235 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using UnityEngine;
+using System.IO;
+using System.IO.Compression;
+using UnityEngine.Events;
+using UnityEngine.Networking;
+using UnityEngine.UI;
+using Debug = UnityEngine.Debug;
+
+public class RMLauncher : MonoBehaviour
+{
+    #region VARIABLE
+
+    [Header("Extra")] public GameObject Target;
+    private Player _player;
+    public GameObject Button_Games;
+
+    #endregion
+
+    #region LOADING
+
+    public Transform Loading;
+    private bool Start_Loading;
+
+    #endregion
+
+    #region
+
+    [Header("Launcher")] public string Download_Launch_Version;
+
+    #endregion
+
+    public Text Launcher_Version;
+    private string inp_ln;
+    public string Download_new_Launcher;
+    public Slider Patcher;
+    private UnityWebRequest New_Download;
+    public Text Kb;
+    public GameObject New_Versione_Mex;
+
+    #region EXTRA LINK
+
+    [Header("Extra Link")] public string Web_Site;
+    public string News_1;
+    public string News_2;
+    public string Social_1;
+    public string Social_2;
+    public string Social_3;
+
+    #endregion
+
+    private void Start()
+    {
+        Kb.text = "Current Version";
+        Screen.SetResolution(1920, 1080, false);
+        _player = Target.GetComponent<Player>();
+    }
+
+    public void AfterStart()
+    {
+        Launcher_Version.text = _player.Version_Launcher;
+        if (_player.New_Launcher)
+        {
+            Directory.Delete(Application.dataPath + "/RMLauncher/VelraRix-Test", true);
+            StartCoroutine(DownloadVersion());
+        }
+        else if (File.Exists(Application.dataPath + "/temp"))
+        {
+            File.Delete(Application.dataPath + "/temp/VelraRix-Test.zip");
+            Directory.Delete(Application.dataPath + "/temp/VelraRix-Test", true);
+            if (File.Exists(Application.dataPath + "/RMLauncher/VelraRix-Test/VelraRix-Test.zip"))
+            {
+                File.Delete(Application.dataPath + "/RMLauncher/VelraRix-Test/VelraRix-Test.zip");
+            }
+        }
+
+        StartCoroutine(DownloadLauncherVersion());
+    }
+
+    private void Update()
+    {
+        if (Start_Loading)
+            Loading.transform.rotation *= Quaternion.Euler(0, 0, -1f); //speed
+    }
+
+    IEnumerator DownloadLauncherVersion()
+    {
+        UnityWebRequest url = new UnityWebRequest(Download_Launch_Version)
+        {
+            downloadHandler = new DownloadHandlerFile(Application.dataPath + "/LauncherVersion.zip")
+        };
+        yield return url.SendWebRequest();
+        if (url.result == UnityWebRequest.Result.Success)
+        {
+            ZipFile.ExtractToDirectory(Application.dataPath + "/LauncherVersion.zip", Application.dataPath);
+            var pathPath = Application.dataPath + "/VelraRix-main/LauncherVersion.txt";
+            ReadTextFile(pathPath);
+        }
+    }
+
+    void ReadTextFile(string _path)
+    {
+        StreamReader m_InputStream = new StreamReader(_path);
+        while (!m_InputStream.EndOfStream)
+        {
+            inp_ln = m_InputStream.ReadLine();
+        }
+
+        m_InputStream.Close();
+        if (_player.Version_Launcher != inp_ln)
+        {
+            New_Versione_Mex.SetActive(true);
+        }
+        else
+        {
+            _player.Version_Launcher = inp_ln;
+            Launcher_Version.text = _player.Version_Launcher;
+            Button_Games.SetActive(true);
+        }
+
+        StartCoroutine(DeleteCheckVersion());
+    }
+
+    IEnumerator DeleteCheckVersion()
+    {
+        yield return new WaitForSeconds(0.1f);
+        File.Delete(Application.dataPath + "/VelraRix-main/LauncherVersion.txt");
+        File.Delete(Application.dataPath + "/LauncherVersion.zip");
+    }
+
+    public void DownloadNewVersion()
+    {
+        StartCoroutine(DownloadNewLauncherVersion());
+    }
+
+    IEnumerator DownloadNewLauncherVersion()
+    {
+        Loading.gameObject.SetActive(true);
+        Start_Loading = true;
+        if (!File.Exists(Application.dataPath + "/temp"))
+        {
+            Directory.CreateDirectory(Application.dataPath + "/temp");
+        }
+
+        New_Download = new UnityWebRequest(Download_new_Launcher)
+        {
+            downloadHandler = new DownloadHandlerFile(Application.dataPath +
+                                                      "/temp/VelraRix-Test.zip")
+        };
+        yield return New_Download.SendWebRequest();
+        if (New_Download.result == UnityWebRequest.Result.Success)
+        {
+            ZipFile.ExtractToDirectory(Application.dataPath + "/temp/VelraRix-Test.zip",
+                Application.dataPath + "/temp");
+            ZipFile.ExtractToDirectory(
+                Application.dataPath + "/temp/VelraRix-Test/UnityDll.zip",
+                Application.dataPath + "/temp/VelraRix-Test");
+            ZipFile.ExtractToDirectory(
+                Application.dataPath + "/temp/VelraRix-Test/RMLauncher_Data/sharedassets0.assets.resS.zip",
+                Application.dataPath + "/temp/VelraRix-Test/RMLauncher_Data");
+            _player.New_Launcher = true;
+            _player.Version_Launcher = inp_ln;
+            _player.SavePlayer();
+            var startInfo = new ProcessStartInfo
+            {
+                UseShellExecute = true,
+                FileName = Application.dataPath + "/temp/VelraRix-Test/RMLauncher.bat",
+                Verb = "runas"
+            };
+            Process.Start(startInfo);
+            yield return new WaitForSeconds(0.1f);
+            Application.Quit();
+        }
+    }
+
+    IEnumerator DownloadVersion()
+    {
+        Patcher.maxValue = 100f;
+        for (int i = 0; i < Patcher.maxValue; i++)
+        {
+            if (Patcher.value != i)
+            {
+                Patcher.value += 1;
+                yield return new WaitForSeconds(1f);
+            }
+            else
+            {
+                if (!Directory.Exists(Application.dataPath + "/RMlauncher"))
+                {
+                    Directory.CreateDirectory(Application.dataPath + "/RMlauncher");
+                }
+
+                New_Download = new UnityWebRequest(Download_new_Launcher)
+                {
+                    downloadHandler = new DownloadHandlerFile(Application.dataPath +
+                                                              "/RMLauncher/VelraRix-Test.zip")
+                };
+                yield return New_Download.SendWebRequest();
+                if (New_Download.result == UnityWebRequest.Result.Success)
+                {
+                    ZipFile.ExtractToDirectory(Application.dataPath + "/RMLauncher/VelraRix-Test.zip",
+                        Application.dataPath + "/RMLauncher");
+                    ZipFile.ExtractToDirectory(
+                        Application.dataPath + "/RMLauncher/VelraRix-Test/UnityDll.zip",
+                        Application.dataPath + "/RMLauncher/VelraRix-Test");
+                    ZipFile.ExtractToDirectory(
+                        Application.dataPath + "/RMLauncher/VelraRix-Test/VelraRixProgram_Data/sharedassets0.assets.resS.zip",
+                        Application.dataPath + "/RMLauncher/VelraRix-Test/VelraRixProgram_Data");
+                    Kb.text = "Current Version";
+                    _player.New_Launcher = false;
+                    _player.SavePlayer();
+                    var startInfo = new ProcessStartInfo
+                    {
+                        UseShellExecute = true,
+                        FileName = Application.dataPath + "/RMLauncher/VelraRix-Test/RMLauncher.bat",
+                        Verb = "runas"
+                    };
+                    Process.Start(startInfo);
+                    yield return new WaitForSeconds(0.1f);
+                    Application.Quit();
+                }
+            }
+        }
+    }
+
+    //TOOLS BUTTON
+    public void WebSite() => Application.OpenURL(Web_Site);
+    public void News1() => Application.OpenURL(News_1);
+    public void News2() => Application.OpenURL(News_2);
+    public void Facebook() => Application.OpenURL(Social_1);
+    public void Discord() => Application.OpenURL(Social_2);
+    public void Youtube() => Application.OpenURL(Social_3);
+}
