@@ -4,10 +4,8 @@ using System.Diagnostics;
 using UnityEngine;
 using System.IO;
 using System.IO.Compression;
-using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using Debug = UnityEngine.Debug;
 
 public class RMLauncher : MonoBehaviour
 {
