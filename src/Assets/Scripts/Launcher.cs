@@ -74,7 +74,6 @@ public class Launcher : MonoBehaviour
                 File.Copy(di, destFile, true);
             }
 
-            _player.Version_Launcher = latestVersion;
             _player.New_Launcher = false;
             _player.SavePlayer();
             System.Diagnostics.Process.Start(Path.Combine(_player.Initial_Path, "RMLauncher.bat"));
@@ -104,7 +103,7 @@ public class Launcher : MonoBehaviour
         yield return url.SendWebRequest();
         if (url.result == UnityWebRequest.Result.Success)
         {
-            ZipFile.ExtractToDirectory(Application.dataPath + "/LauncherVersion.zip", Application.dataPath);
+            ZipFile.ExtractToDirectory(Application.dataPath + "/LauncherVersion.zip", Application.dataPath, true);
             var pathPath = Application.dataPath + "/VelraRix-main/LauncherVersion.txt";
             ReadTextFile(pathPath);
         }
@@ -132,6 +131,7 @@ public class Launcher : MonoBehaviour
     public void StartDownload() 
     {
         Loading.gameObject.SetActive(true);
+        Start_Loading = true;
         StartCoroutine(DownloadAndUpdate());
     }
 
@@ -152,11 +152,13 @@ public class Launcher : MonoBehaviour
 
         var extractPath1 = Temp_Path + "/VelraRix-Test";
         var extractPath2 = Temp_Path + "/VelraRix-Test/VelraRixProgram_Data";
-        ZipFile.ExtractToDirectory(Path.Combine(Temp_Path, "UnityDll.zip"), extractPath1);
-        ZipFile.ExtractToDirectory(Path.Combine(Temp_Path, "sharedassets0.assets.resS.zip"), extractPath2);
+        ZipFile.ExtractToDirectory(pathResult, Temp_Path);
+        ZipFile.ExtractToDirectory(Path.Combine(extractPath1, "UnityDll.zip"), extractPath1);
+        ZipFile.ExtractToDirectory(Path.Combine(extractPath2, "sharedassets0.assets.resS.zip"), extractPath2);
         yield return new WaitForSeconds(5);
         _player.Initial_Path = Path.GetFullPath(Path.Combine(Application.dataPath, "../"));
         _player.New_Launcher = true;
+        _player.Version_Launcher = inp_ln;
         _player.SavePlayer();
         System.Diagnostics.Process.Start(extractPath1 + "/RMLauncher.bat");
         Application.Quit();
