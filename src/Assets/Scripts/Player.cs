@@ -4,6 +4,7 @@ using UnityEngine;
 public class Player : MonoBehaviour
 {
     private Launcher _launcher;
+    private RMLauncher _rmLauncher;
     public GameObject Target;
     public string Version_Launcher;
     public bool New_Launcher;
@@ -12,6 +13,7 @@ public class Player : MonoBehaviour
     private void Start()
     {
         _launcher = Target.GetComponent<Launcher>();
+        _rmLauncher = Target.GetComponent<RMLauncher>();
         string Path = "C:/Users/Public/rzz";
         if (!Directory.Exists(Path))
         {
@@ -23,7 +25,10 @@ public class Player : MonoBehaviour
             LoadPlayer();
         }
 
-        _launcher.AfterStart();
+        if (_launcher != null)
+            _launcher.AfterStart();
+        else
+            _rmLauncher.AfterStart();
     }
 
     public void SavePlayer()

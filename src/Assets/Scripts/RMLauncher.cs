@@ -64,7 +64,7 @@ public class RMLauncher : MonoBehaviour
             Directory.Delete(Application.dataPath + "/RMLauncher/VelraRix-Test", true);
             StartCoroutine(DownloadVersion());
         }
-        else if (File.Exists(Application.dataPath + "/temp"))
+        else if (Directory.Exists(Application.dataPath + "/temp"))
         {
             File.Delete(Application.dataPath + "/temp/VelraRix-Test.zip");
             Directory.Delete(Application.dataPath + "/temp/VelraRix-Test", true);
