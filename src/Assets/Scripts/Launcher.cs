@@ -19,7 +19,6 @@ public class Launcher : MonoBehaviour
 
     [Header("Launcher")] public string versionUrl = "URL_DEL_FILE_VERSIONE";
     public string downloadUrl = "URL_DEL_FILE_PROGRAMMA";
-    private string latestVersion;
     public Slider progressBar;
 
     #region LOADING
