@@ -53,12 +53,18 @@ public class RMLauncherTests : SceneTest
         Assert.True(File.Exists(Data + "/RMLauncher/VelraRix-Test/UnityPlayer.dll"));
         Assert.True(File.Exists(Data + "/RMLauncher/VelraRix-Test/VelraRixProgram_Data/sharedassets0.assets.resS"));
         Assert.False(SaveSystem.LoadPlayer().New_Launcher);
+        // A new program's data folder, which holds no install yet
+        Directory.Delete(Data, true);
+        Save("2.0", true);
+        Run("RMLauncher", "RM");
+        Assert.True(File.Exists(Data + "/RMLauncher/VelraRix-Test/UnityPlayer.dll"));
     }
 
     [Fact]
     public void StartDeletesLeftoverTemp()
     {
         Save("1.0");
+        Publish("1.0");
         Directory.CreateDirectory(Data + "/temp/VelraRix-Test");
         File.WriteAllText(Data + "/temp/VelraRix-Test.zip", "");
 
@@ -66,5 +72,7 @@ public class RMLauncherTests : SceneTest
 
         Assert.False(File.Exists(Data + "/temp/VelraRix-Test.zip"));
         Assert.False(Directory.Exists(Data + "/temp/VelraRix-Test"));
+        // The temp folder alone, as a failed download leaves it
+        Assert.Contains("Button_Games: shown", Run("RMLauncher", "RM"));
     }
 }

@@ -61,13 +61,21 @@ public class RMLauncher : MonoBehaviour
         Launcher_Version.text = _player.Version_Launcher;
         if (_player.New_Launcher)
         {
-            Directory.Delete(Application.dataPath + "/RMLauncher/VelraRix-Test", true);
+            if (Directory.Exists(Application.dataPath + "/RMLauncher/VelraRix-Test"))
+            {
+                Directory.Delete(Application.dataPath + "/RMLauncher/VelraRix-Test", true);
+            }
+
             StartCoroutine(DownloadVersion());
         }
         else if (Directory.Exists(Application.dataPath + "/temp"))
         {
             File.Delete(Application.dataPath + "/temp/VelraRix-Test.zip");
-            Directory.Delete(Application.dataPath + "/temp/VelraRix-Test", true);
+            if (Directory.Exists(Application.dataPath + "/temp/VelraRix-Test"))
+            {
+                Directory.Delete(Application.dataPath + "/temp/VelraRix-Test", true);
+            }
+
             if (File.Exists(Application.dataPath + "/RMLauncher/VelraRix-Test/VelraRix-Test.zip"))
             {
                 File.Delete(Application.dataPath + "/RMLauncher/VelraRix-Test/VelraRix-Test.zip");
@@ -185,9 +193,9 @@ public class RMLauncher : MonoBehaviour
             }
             else
             {
-                if (!Directory.Exists(Application.dataPath + "/RMlauncher"))
+                if (!Directory.Exists(Application.dataPath + "/RMLauncher"))
                 {
-                    Directory.CreateDirectory(Application.dataPath + "/RMlauncher");
+                    Directory.CreateDirectory(Application.dataPath + "/RMLauncher");
                 }
 
                 New_Download = new UnityWebRequest(Download_new_Launcher)
