@@ -27,7 +27,7 @@ public class Launcher : MonoBehaviour
     public GameObject New_Version;
     public Transform Loading;
     private bool Start_Loading;
-    private string inp_ln;
+    private string latestVersion;
 
     #endregion
 
@@ -111,10 +111,10 @@ public class Launcher : MonoBehaviour
     void ReadTextFile(string _path)
     {
         var m_InputStream = new StreamReader(_path);
-        while (!m_InputStream.EndOfStream) inp_ln = m_InputStream.ReadLine();
+        while (!m_InputStream.EndOfStream) latestVersion = m_InputStream.ReadLine();
 
         m_InputStream.Close();
-        if (_player.Version_Launcher != inp_ln)
+        if (_player.Version_Launcher != latestVersion)
         {
             //Update Version
             New_Version.SetActive(true);
@@ -157,7 +157,7 @@ public class Launcher : MonoBehaviour
         yield return new WaitForSeconds(5);
         _player.Initial_Path = Path.GetFullPath(Path.Combine(Application.dataPath, "../"));
         _player.New_Launcher = true;
-        _player.Version_Launcher = inp_ln;
+        _player.Version_Launcher = latestVersion;
         _player.SavePlayer();
         System.Diagnostics.Process.Start(extractPath1 + "/RMLauncher.bat");
         Application.Quit();

@@ -31,7 +31,7 @@ public class RMLauncher : MonoBehaviour
     #endregion
 
     public Text Launcher_Version;
-    private string inp_ln;
+    private string latestVersion;
     public string Download_new_Launcher;
     public Slider Patcher;
     private UnityWebRequest New_Download;
@@ -111,17 +111,17 @@ public class RMLauncher : MonoBehaviour
         StreamReader m_InputStream = new StreamReader(_path);
         while (!m_InputStream.EndOfStream)
         {
-            inp_ln = m_InputStream.ReadLine();
+            latestVersion = m_InputStream.ReadLine();
         }
 
         m_InputStream.Close();
-        if (_player.Version_Launcher != inp_ln)
+        if (_player.Version_Launcher != latestVersion)
         {
             New_Versione_Mex.SetActive(true);
         }
         else
         {
-            _player.Version_Launcher = inp_ln;
+            _player.Version_Launcher = latestVersion;
             Launcher_Version.text = _player.Version_Launcher;
             Button_Games.SetActive(true);
         }
@@ -167,7 +167,7 @@ public class RMLauncher : MonoBehaviour
                 Application.dataPath + "/temp/VelraRix-Test/RMLauncher_Data/sharedassets0.assets.resS.zip",
                 Application.dataPath + "/temp/VelraRix-Test/RMLauncher_Data");
             _player.New_Launcher = true;
-            _player.Version_Launcher = inp_ln;
+            _player.Version_Launcher = latestVersion;
             _player.SavePlayer();
             var startInfo = new ProcessStartInfo
             {
