@@ -98,22 +98,21 @@ public class Launcher : MonoBehaviour
 
     IEnumerator CheckVersion()
     {
-        UnityWebRequest url = new UnityWebRequest(versionUrl) {downloadHandler = new DownloadHandlerFile(Application.dataPath + "/LauncherVersion.zip")};
-        yield return url.SendWebRequest();
-        if (url.result == UnityWebRequest.Result.Success)
+        UnityWebRequest versionRequest = new UnityWebRequest(versionUrl) {downloadHandler = new DownloadHandlerFile(Application.dataPath + "/LauncherVersion.zip")};
+        yield return versionRequest.SendWebRequest();
+        if (versionRequest.result == UnityWebRequest.Result.Success)
         {
             ZipFile.ExtractToDirectory(Application.dataPath + "/LauncherVersion.zip", Application.dataPath, true);
-            var pathPath = Application.dataPath + "/VelraRix-main/LauncherVersion.txt";
-            ReadTextFile(pathPath);
+            ReadTextFile(Application.dataPath + "/VelraRix-main/LauncherVersion.txt");
         }
     }
 
-    void ReadTextFile(string _path)
+    void ReadTextFile(string path)
     {
-        var m_InputStream = new StreamReader(_path);
-        while (!m_InputStream.EndOfStream) latestVersion = m_InputStream.ReadLine();
+        var reader = new StreamReader(path);
+        while (!reader.EndOfStream) latestVersion = reader.ReadLine();
 
-        m_InputStream.Close();
+        reader.Close();
         if (_player.Version_Launcher != latestVersion)
         {
             //Update Version

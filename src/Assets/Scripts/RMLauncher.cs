@@ -93,28 +93,27 @@ public class RMLauncher : MonoBehaviour
 
     IEnumerator DownloadLauncherVersion()
     {
-        UnityWebRequest url = new UnityWebRequest(Download_Launch_Version)
+        UnityWebRequest versionRequest = new UnityWebRequest(Download_Launch_Version)
         {
             downloadHandler = new DownloadHandlerFile(Application.dataPath + "/LauncherVersion.zip")
         };
-        yield return url.SendWebRequest();
-        if (url.result == UnityWebRequest.Result.Success)
+        yield return versionRequest.SendWebRequest();
+        if (versionRequest.result == UnityWebRequest.Result.Success)
         {
             ZipFile.ExtractToDirectory(Application.dataPath + "/LauncherVersion.zip", Application.dataPath);
-            var pathPath = Application.dataPath + "/VelraRix-main/LauncherVersion.txt";
-            ReadTextFile(pathPath);
+            ReadTextFile(Application.dataPath + "/VelraRix-main/LauncherVersion.txt");
         }
     }
 
-    void ReadTextFile(string _path)
+    void ReadTextFile(string path)
     {
-        StreamReader m_InputStream = new StreamReader(_path);
-        while (!m_InputStream.EndOfStream)
+        StreamReader reader = new StreamReader(path);
+        while (!reader.EndOfStream)
         {
-            latestVersion = m_InputStream.ReadLine();
+            latestVersion = reader.ReadLine();
         }
 
-        m_InputStream.Close();
+        reader.Close();
         if (_player.Version_Launcher != latestVersion)
         {
             New_Versione_Mex.SetActive(true);
