@@ -66,11 +66,11 @@ public class Launcher : MonoBehaviour
         {
             Directory.Delete(_player.Initial_Path, true);
             Directory.CreateDirectory(_player.Initial_Path + "/RMLauncher");
-            string[] file = Directory.GetFiles(Path.GetFullPath(Path.Combine(Application.dataPath, "../")));
-            foreach (string di in file)
+            string[] files = Directory.GetFiles(Path.GetFullPath(Path.Combine(Application.dataPath, "../")));
+            foreach (string file in files)
             {
-                string destFile = Path.Combine(_player.Initial_Path, Path.GetFileName(di));
-                File.Copy(di, destFile, true);
+                string destFile = Path.Combine(_player.Initial_Path, Path.GetFileName(file));
+                File.Copy(file, destFile, true);
             }
 
             _player.New_Launcher = false;
